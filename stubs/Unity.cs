@@ -255,10 +255,7 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public string name;
-    }
+    public struct Scene { }
 
     public enum LoadSceneMode { Single }
 
@@ -274,7 +271,7 @@ namespace UnityEngine.SceneManagement
         {
             GameObject.live.RemoveAll(g => !g.kept);
             content?.Invoke(name);
-            sceneLoaded?.Invoke(new Scene { name = name }, LoadSceneMode.Single);
+            sceneLoaded?.Invoke(new Scene(), LoadSceneMode.Single);
         }
 
         internal static void Clear()
