@@ -176,8 +176,8 @@ namespace LaptopMode
                 var inst = typeof(ButtonManager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic)?.GetValue(null) as ButtonManager;
                 if (inst == null) return;
                 inGameShadowCall = true;
-                // The argument is passed through to the game's handler as is.
-                inst.ChangeShadowQuality(0);
+                // The player's own setting, which the game's handler applies.
+                inst.ChangeShadowQuality(GameShadowQuality);
             }
             catch (Exception e) { Plugin.Log.LogWarning("restore shadows: " + e.Message); }
             finally { inGameShadowCall = false; }

@@ -38,11 +38,10 @@ public class ButtonManager : MonoBehaviour
 
     void Awake() => _instance = this;
 
-    // 0 Off, 1 Low, 2 High, whatever the argument.
+    // The dropdown's index: 0 Off, 1 Low, 2 High.
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void ChangeShadowQuality(int quality)
+    public void ChangeShadowQuality(int q)
     {
-        int q = PlayerPrefs.GetInt("ShadowQuality", 2);
         QualitySettings.shadows = q == 0 ? ShadowQuality.Disable : ShadowQuality.All;
         GameInfo.MainLight.shadows = q == 0 ? LightShadows.None : LightShadows.Soft;
         GameInfo.UrpAsset.shadowCascadeCount = q == 1 ? 1 : 4;

@@ -31,7 +31,7 @@ namespace LaptopMode.Tests
         {
             Host.Boot();
             EngineLoop.Frame();                        // balanced turned shadows on
-            PlayerPrefs.SetInt("ShadowQuality", 0);    // the player's own, read by the game's handler
+            PlayerPrefs.SetInt("ShadowQuality", 0);    // the player's own, handed to the game's handler
             var h = new Harmony("tests");
             h.Patch(AccessTools.Method(typeof(Engine), nameof(Engine.Apply)), new HarmonyMethod(typeof(MenuTests), nameof(Count)));
             applies = 0;
