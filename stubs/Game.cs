@@ -28,7 +28,8 @@ public static class DecorationManager
     }
 }
 
-// The settings menu: each handler writes back the game's own value from the player's prefs.
+// The settings menu: each handler writes back the game's own value from the player's prefs (shadows
+// from the dropdown's index it is handed).
 // NoInlining keeps them patchable.
 public class ButtonManager : MonoBehaviour
 {
