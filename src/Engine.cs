@@ -92,7 +92,7 @@ namespace LaptopMode
             // Uses the game's MaxFPS pref, or the monitor refresh when unset; a cap applies only
             // when the game's limit is unlimited (0 or below) or higher than the cap. With a 144
             // Hz limit and cap 60 the result is 60; with 30 it stays 30.
-            int monitor = UnityEngine.PlayerPrefs.GetInt("MaxFPS", (int)Screen.currentResolution.refreshRateRatio.value);
+            int monitor = PlayerPrefs.GetInt("MaxFPS", (int)Screen.currentResolution.refreshRateRatio.value);
             int fps = p.FpsCap != null && (monitor <= 0 || monitor > p.FpsCap.Value) ? p.FpsCap.Value : monitor;
             if (Application.targetFrameRate != fps) Application.targetFrameRate = fps;
 
@@ -255,7 +255,7 @@ namespace LaptopMode
                 // FXAA only lowers modes above it; a camera that already had None or FXAA keeps
                 // it. Any other CameraAA value restores the game's mode.
                 if (p.CameraAA == "None") want = AntialiasingMode.None;
-                else if (p.CameraAA == "FXAA" && (int)want > (int)AntialiasingMode.FastApproximateAntialiasing)
+                else if (p.CameraAA == "FXAA" && want > AntialiasingMode.FastApproximateAntialiasing)
                     want = AntialiasingMode.FastApproximateAntialiasing;
                 if (data.antialiasing != want) data.antialiasing = want;
             }
