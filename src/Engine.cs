@@ -92,8 +92,8 @@ namespace LaptopMode
             // Uses the game's MaxFPS pref, or the monitor refresh when unset; a cap applies only
             // when the game's limit is unlimited (0 or below) or higher than the cap. With a 144
             // Hz limit and cap 60 the result is 60; with 30 it stays 30.
-            int monitor = PlayerPrefs.GetInt("MaxFPS", (int)Screen.currentResolution.refreshRateRatio.value);
-            int fps = p.FpsCap != null && (monitor <= 0 || monitor > p.FpsCap.Value) ? p.FpsCap.Value : monitor;
+            int limit = PlayerPrefs.GetInt("MaxFPS", (int)Screen.currentResolution.refreshRateRatio.value);
+            int fps = p.FpsCap != null && (limit <= 0 || limit > p.FpsCap.Value) ? p.FpsCap.Value : limit;
             if (Application.targetFrameRate != fps) Application.targetFrameRate = fps;
 
             // Null falls back to the player's own Decorations pref, which defaults to on.
